@@ -1,0 +1,29 @@
+namespace com.jalrera.mposapi.model
+{
+	public class CLSS_TLV
+	{
+		public byte ucTagLen;
+		public byte ucValueLen;
+		public byte ucTagType;
+		public byte[] ucTag = new byte[4] ;
+        public byte[] ucValue = new byte[25];
+		public byte[] serialToBuffer()
+		{
+			byte[] bufferedStream = new byte[28];
+			System.Array.Copy(ucTag, 0, bufferedStream, 0, 4);
+			bufferedStream[4] = ucTagLen;
+			System.Array.Copy(ucValue, 0, bufferedStream, 5, 25);
+			bufferedStream[26] = ucValueLen;
+			bufferedStream[27] = ucTagType;
+			return bufferedStream;
+		}
+		public void serialFromBuffer(byte[] bb)
+		{
+			System.Array.Copy(bb, 0, ucTag, 0, 4);
+			ucTagLen = bb[5];
+			System.Array.Copy(bb, 6, ucValue, 0, 25);
+			ucValueLen = bb[26];
+			ucTagType = bb[27];
+		}
+	}
+}
