@@ -1,6 +1,6 @@
 using System;
 using com.jalrera.mposapi.comm;
-using DataModel;
+using static com.jalrera.mposapi.DataModel;
 
 
 namespace com.jalrera.mposapi

@@ -65,7 +65,7 @@ namespace com.jalrera.mposapi {
                 throw;
             }
 
-            if (respCode.code != ErrCode.SUCCESS) {
+            if (respCode.code != RespCode.OK) {
                 throw new UIException(respCode.code);
             }
         }
@@ -92,7 +92,7 @@ namespace com.jalrera.mposapi {
                 throw;
             }
 
-            if (respCode.code != ErrCode.SUCCESS) {
+            if (respCode.code != RespCode.OK) {
                 throw new UIException(respCode.code);
             }
         }
@@ -125,7 +125,7 @@ namespace com.jalrera.mposapi {
                 throw;
             }
 
-            if (respCode.code == ErrCode.SUCCESS) {
+            if (respCode.code == RespCode.OK) {
                 return Encoding.GetEncoding(encoding).GetString(respData, 1, respData[0]);
             } else {
                 throw new UIException(respCode.code);
@@ -159,7 +159,7 @@ namespace com.jalrera.mposapi {
                 throw;
             }
 
-            if (respCode.code != ErrCode.SUCCESS) {
+            if (respCode.code != RespCode.OK) {
                 throw new UIException(respCode.code);
             }
         }
@@ -186,7 +186,7 @@ namespace com.jalrera.mposapi {
                 throw;
             }
             
-            if (respCode.code != ErrCode.SUCCESS) {
+            if (respCode.code != RespCode.OK) {
                 throw new UIException(respCode.code);
             }
         }
@@ -225,7 +225,7 @@ namespace com.jalrera.mposapi {
                 throw;
             }
             
-            if (respCode.code != ErrCode.SUCCESS) {
+            if (respCode.code != RespCode.OK) {
                 throw new UIException(respCode.code);
             }
         }
@@ -249,7 +249,7 @@ namespace com.jalrera.mposapi {
                 throw;
             }
 
-            if (respCode.code != ErrCode.SUCCESS) {
+            if (respCode.code != RespCode.OK) {
                 throw new UIException(respCode.code);
             }
         }
