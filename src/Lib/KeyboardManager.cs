@@ -374,7 +374,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_LOCK, b, respCode, rtnData);
+                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_CHECK, b, respCode, rtnData);
             }
             catch
             {

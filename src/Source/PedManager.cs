@@ -451,6 +451,8 @@ public class PedManager
 		
 				if(pucKeyInfoOut != null)
 					Array.Copy(outBuffer, pucDataIn.Length, pucKeyInfoOut, 0, 128);// key info
+				Array.Copy(outBuffer, 0, rro.pucData, 0, pucDataIn.Length);
+				Array.Copy(outBuffer, pucDataIn.Length, rro.pucKeyInfo, 0, 128);
 
 				return rro;
 			}		
@@ -779,6 +781,8 @@ public class PedManager
 		{
 			Array.Copy(outBuffer, 0, PinBlockOut, 0, 8);
 			Array.Copy(outBuffer, 8, KsnOut, 0, 10);
+			Array.Copy(outBuffer, 0, pdo.pinBlockOut, 0, 8);
+			Array.Copy(outBuffer, 8, pdo.ksnOut, 0, 10);
 		
 			return pdo;
 		}
@@ -834,6 +838,8 @@ public class PedManager
 		{		
 			Array.Copy(outBuffer, 0, MacOut, 0, 8);	
 			Array.Copy(outBuffer, 8, KsnOut, 0, 10);				
+			Array.Copy(outBuffer, 0, mdo.macOut, 0, 8);
+			Array.Copy(outBuffer, 8, mdo.ksnOut, 0, 10);
 			return mdo;
 		}
 		else
@@ -961,6 +967,8 @@ public class PedManager
 			int ret_len = outBuffer[0]<<8 | outBuffer[1] & 0xFF;
 			Array.Copy(outBuffer, 2, DataOut, 0, ret_len);
 			Array.Copy(outBuffer, 2+ret_len, KsnOut, 0, 10);
+			Array.Copy(outBuffer, 2, ddo.dataOut, 0, ret_len);
+			Array.Copy(outBuffer, 2+ret_len, ddo.ksnOut, 0, 10);
 			
 
 			return ddo;
