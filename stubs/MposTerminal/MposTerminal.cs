@@ -99,6 +99,7 @@ namespace MposTerminal
                 {
                     using (TcpClient client = listener.AcceptTcpClient())
                     {
+                        client.NoDelay = true;
                         Serve(client.GetStream(), client.GetStream());
                     }
                 }
@@ -519,10 +520,13 @@ namespace MposTerminal
             }
             byte[] serviceCode = Encoding.ASCII.GetBytes(SERVICE_CODE);
             if (mode == 0) return Cat(tracks, serviceCode);
-            byte[] ksn = new byte[0];
-            if (mode == 1 && !ksns.TryGetValue(keyIndex, out ksn)) ksn = new byte[10];
-            respCode = mode == 1 ? -1114112 : -1114113;
-            return Cat(ksn, tracks, LenAscii(MASKED_PAN), serviceCode);
+            respCode = mode == 1 ? CIPHER_DUKPTDES : CIPHER_MSKEY;
+            return Cat(mode == 1 ? Ksn(keyIndex) : new byte[0], tracks, LenAscii(MASKED_PAN), serviceCode);
+        }
+
+        private byte[] Ksn(byte group)
+        {
+            return ksns.ContainsKey(group) ? ksns[group] : new byte[10];
         }
 
         private static byte[] Digest(byte[] key, byte[] data, int n)

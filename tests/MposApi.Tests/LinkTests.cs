@@ -115,7 +115,7 @@ namespace MposApi.Tests
         private static readonly byte[] BEEP_ANSWER = Frame(0x90, 0x31, 0, 0, 0, 0);
 
         [Fact]
-        public void NakedFrameIsSentAgain()
+        public async Task NakedFrameIsSentAgain()
         {
             byte[] first = null, second = null;
             Task peerTask = Serve(() =>
@@ -128,13 +128,13 @@ namespace MposApi.Tests
                 Assert.Equal(0x06, Read(1)[0]);
             });
             new BaseSystemManager().beep();
-            peerTask.Wait();
+            await peerTask;
             Assert.Equal(Frame(0x90, 0x31), first);
             Assert.Equal(first, second);
         }
 
         [Fact]
-        public void AnswerWithBadLrcIsNakedAndReadAgainThenFailsAfterThreeTries()
+        public async Task AnswerWithBadLrcIsNakedAndReadAgainThenFailsAfterThreeTries()
         {
             byte[] bad = (byte[])BEEP_ANSWER.Clone();
             bad[bad.Length - 1] ^= 0xFF;
@@ -159,30 +159,30 @@ namespace MposApi.Tests
             baseSystem.beep();
             ProtoException e = Assert.Throws<ProtoException>(() => baseSystem.beep());
             Assert.Equal(ProtoException.PROTO_ERR_CHKSUM, e.exceptionCode);
-            peerTask.Wait();
+            await peerTask;
         }
 
         [Fact]
-        public void PassiveFrameIsHandledBeforeTheAnswer()
+        public async Task PassiveFrameIsHandledBeforeTheAnswer()
         {
             byte[] reply = null;
             Task peerTask = Serve(() =>
             {
                 ReadFrame();
                 peer.Send(new byte[] { 0x06 });
-                peer.Send(Frame(0xB0, 0xB9));
+                peer.Send(Frame(0xB0, 0xB8));
                 Assert.Equal(0x06, Read(1)[0]);
                 reply = ReadFrame();
                 peer.Send(new byte[] { 0x06 });
                 peer.Send(BEEP_ANSWER);
                 Assert.Equal(0x06, Read(1)[0]);
             });
-            RecordingHandler handler = new RecordingHandler { SetParamResult = 7 };
+            RecordingHandler handler = new RecordingHandler { CertVerifyResult = EmvManager.EMV_CERT_VERIFY_ERR };
             Proto.getInstance().emvCallbackHandler = handler;
             new BaseSystemManager().beep();
-            peerTask.Wait();
-            Assert.Equal(new[] { "onSetParam" }, handler.Calls.ToArray());
-            Assert.Equal(Frame(0xB0, 0xB9, 0, 0, 0, 7), reply);
+            await peerTask;
+            Assert.Equal(new[] { "onCertVerify" }, handler.Calls);
+            Assert.Equal(Frame(0xB0, 0xB8, 0, 0, 0, 1), reply);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using com.jalrera.mposapi;
 using com.jalrera.mposapi.comm;
+using com.jalrera.mposapi.model;
 using MposTerminal;
 
 namespace MposApi.Tests
@@ -18,6 +19,17 @@ namespace MposApi.Tests
             cfg.load();
             terminal.Out = TextWriter.Synchronized(log);
             terminal.Start(cfg.serverPort);
+        }
+
+        protected static readonly byte[] RID = { 0xA0, 0x00, 0x00, 0x03, 0x33 };
+
+        protected static EMV_CAPK Capk(byte index, byte[] expDate)
+        {
+            EMV_CAPK capk = new EMV_CAPK();
+            RID.CopyTo(capk.RID, 0);
+            capk.KeyID = index;
+            capk.ExpDate = expDate;
+            return capk;
         }
 
         protected void Press(string keys)

@@ -551,7 +551,7 @@ namespace com.jalrera.mposapi
                 if (code.code == 0)
                 {
                     byte[] data = new byte[recvLen];
-                    Array.Copy(respBuffer, 4, data, 0, recvLen);
+                    Array.Copy(respBuffer, 0, data, 0, recvLen);
                     return new DataModel.DataWithEncryptionMode(DataModel.EncryptionMode.CLEAR, data, null, null);
                 }
                 return parseCipherTLV(code.code, respBuffer);
@@ -1072,6 +1072,7 @@ namespace com.jalrera.mposapi
             public Integrate()
             {
                 proto = Proto.getInstance();
+                cfg = ConfigManager.getInstance();
             }
 
             /*
@@ -1538,7 +1539,7 @@ namespace com.jalrera.mposapi
                 }
                 try
                 {
-                    proto.sendRecv(Cmd.CmdType.CLSS_PBOC_SET_TLV_DATA, dataBuffer, code, respBuffer);
+                    proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_SET_TLV, dataBuffer, code, respBuffer);
                 }
                 catch (Exception)
                 {

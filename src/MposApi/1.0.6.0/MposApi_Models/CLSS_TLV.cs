@@ -9,21 +9,21 @@ namespace com.jalrera.mposapi.model
         public byte[] ucValue = new byte[25];
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[28];
+			byte[] bufferedStream = new byte[32];
 			System.Array.Copy(ucTag, 0, bufferedStream, 0, 4);
 			bufferedStream[4] = ucTagLen;
 			System.Array.Copy(ucValue, 0, bufferedStream, 5, 25);
-			bufferedStream[26] = ucValueLen;
-			bufferedStream[27] = ucTagType;
+			bufferedStream[30] = ucValueLen;
+			bufferedStream[31] = ucTagType;
 			return bufferedStream;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{
 			System.Array.Copy(bb, 0, ucTag, 0, 4);
-			ucTagLen = bb[5];
-			System.Array.Copy(bb, 6, ucValue, 0, 25);
-			ucValueLen = bb[26];
-			ucTagType = bb[27];
+			ucTagLen = bb[4];
+			System.Array.Copy(bb, 5, ucValue, 0, 25);
+			ucValueLen = bb[30];
+			ucTagType = bb[31];
 		}
 	}
 }

@@ -27,14 +27,14 @@ namespace com.jalrera.mposapi.model
 	    	buff[1]=(byte)(MaxLen >> 16) ;
 		    buff[2]=(byte)(MaxLen >> 8) ;
 		    buff[3]=(byte)(MaxLen & 0xFF);
-		    buff[4]=(byte)(Tag / 256);
-	        buff[5] = (byte)(Tag % 256);
-		    buff[6]=(byte)(Attr / 256);
-	    	buff[7] = (byte)(Attr % 256);
-		    buff[8]=(byte)(usTemplate[0] / 256);
-		    buff[9]= (byte)(usTemplate[0] % 256);
-		    buff[10]=(byte)(usTemplate[1] / 256);
-		    buff[11]= (byte)(usTemplate[1] % 256);
+		    buff[4]=(byte)(Tag >> 8);
+	        buff[5] = (byte)Tag;
+		    buff[6]=(byte)(Attr >> 8);
+	    	buff[7] = (byte)Attr;
+		    buff[8]=(byte)(usTemplate[0] >> 8);
+		    buff[9]= (byte)usTemplate[0];
+		    buff[10]=(byte)(usTemplate[1] >> 8);
+		    buff[11]= (byte)usTemplate[1];
 		    buff[12]=ucSource;
 	          
 		    return buff;

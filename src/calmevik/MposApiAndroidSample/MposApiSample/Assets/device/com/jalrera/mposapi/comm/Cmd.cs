@@ -350,6 +350,7 @@ namespace com.jalrera.mposapi.comm
 			new Cmd(CmdType.EMV_CALLBACK_SET_PARAM,0xB9),
 			new Cmd(CmdType.CMD_EXCHANGE_DATA, 0x10),
 			new Cmd(CmdType.CMD_CALC_CMAC, 0x11),
+			new Cmd(CmdType.EMV_CALLBACK_CAND_APP_SEL,0xC0),
 			new Cmd(CmdType.CLSS_ENTRY_READ_VER_INFO,0xC0),
 			new Cmd(CmdType.CLSS_ENTRY_ADD_AID_LIST,0xC1),
 			new Cmd(CmdType.CLSS_ENTRY_DEL_AID_LIST,0xC2),
@@ -392,7 +393,6 @@ namespace com.jalrera.mposapi.comm
 			new Cmd(CmdType.CLSS_PBOC_RESEND_LAST_CMD,0xF6),
 			new Cmd(CmdType.CLSS_PBOC_GET_DATA_CMD,0xF7),
 			new Cmd(CmdType.CLSS_PBOC_PROC_TRANS_UNLOCK_APP,0xF8),
-			new Cmd(CmdType.EMV_CALLBACK_CAND_APP_SEL,0xC0),
 
 			new Cmd(CmdType.CLSS_INTEGRATE_DOWNLOAD_CAPK,0x30),
 			new Cmd(CmdType.CLSS_INTEGRATE_DOWNLOAD_APP,0x31),
