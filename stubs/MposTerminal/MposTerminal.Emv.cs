@@ -251,8 +251,11 @@ namespace MposTerminal
                     break;
                 case Cmd.CmdType.CLSS_ENTRY_GET_PRE_PROC_INTER_FLG:
                     byte[] inter = new byte[38];
-                    if (candidates.Count > 0) Array.Copy(candidates[0], 1, inter, 0, candidates[0][0]);
-                    if (candidates.Count > 0) inter[17] = candidates[0][0];
+                    if (candidates.Count > 0)
+                    {
+                        Array.Copy(candidates[0], 1, inter, 0, candidates[0][0]);
+                        inter[17] = candidates[0][0];
+                    }
                     return inter;
                 case Cmd.CmdType.CLSS_ENTRY_GET_FINAL_SELECT_DATA:
                     if (candidates.Count == 0) return End(EMV_NO_APP);
