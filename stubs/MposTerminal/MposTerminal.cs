@@ -317,8 +317,9 @@ namespace MposTerminal
                 case Cmd.CmdType.KBD_GET_KEY:
                     return new byte[] { (byte)NextKey(Be(d, 0, 4)) };
                 case Cmd.CmdType.KBD_GET_STRING:
+                    return ReadString(STRING_TIMEOUT);
                 case Cmd.CmdType.KBD_GET_HZ_STRING:
-                    return ReadString();
+                    return ReadString(Be(d, 1, 2) * 1000);
                 case Cmd.CmdType.KBD_LOCK:
                     kbdLock = d[0];
                     return new byte[0];
@@ -484,12 +485,12 @@ namespace MposTerminal
             return Keys.TryTake(out key, timeoutMs) ? key : NO_KEY;
         }
 
-        private byte[] ReadString()
+        private byte[] ReadString(int timeoutMs)
         {
             List<byte> text = new List<byte>();
             while (true)
             {
-                int key = NextKey(STRING_TIMEOUT);
+                int key = NextKey(timeoutMs);
                 if (key == KEY_ENTER && text.Count > 0)
                     return Cat(new byte[] { 0, (byte)text.Count }, text.ToArray());
                 if (key == KEY_ENTER || key == KEY_CANCEL || key == NO_KEY)

@@ -1,3 +1,4 @@
+using System.Linq;
 using com.jalrera.mposapi;
 using com.jalrera.mposapi.model;
 using Xunit;
@@ -46,8 +47,12 @@ namespace MposApi.Tests
             ST_RSA_KEY rsa = new ST_RSA_KEY();
             rsa.iModulusLen = 1024;
             rsa.iExponentLen = 24;
+            rsa.aucExponent[0] = 0x01;
+            rsa.aucExponent[2] = 0x01;
             rsa.aucKeyInfo[0] = 0x5A;
             ped.pedWriteRsaKey(1, rsa);
+            string[] sent = log.ToString().Split('\n').First(l => l.StartsWith("PED_WRITE_RSA_KEY")).Trim().Split(' ');
+            Assert.Equal("01 00 01", string.Join(" ", sent, 2 + 1029, 3));
             byte[] dataOut = new byte[128], keyInfo = new byte[128];
             PedManager.RsaRecoverOutput recovered = ped.pedRsaRecover(1, new byte[128], dataOut, keyInfo);
             Assert.Equal(0x5A, keyInfo[0]);

@@ -30,7 +30,7 @@ namespace com.jalrera.mposapi.model {
             data[517] = (byte) (iExponentLen >> 16);
             data[518] = (byte) (iExponentLen >> 8);
             data[519] = (byte) (iExponentLen % 256);
-            Array.Copy(aucExponent, 0, data, 512 + 512 + 4 - iExponentLen / 8, iExponentLen/8);
+            Array.Copy(aucExponent, 0, data, 4 + 512 + 4 + 512 - iExponentLen / 8, iExponentLen/8);
 
             Array.Copy(aucKeyInfo, 0, data, 1032, 128);
 
@@ -42,7 +42,7 @@ namespace com.jalrera.mposapi.model {
             Array.Copy(bb, 512 + 4 - iModulusLen / 8, aucModulus, 0, iModulusLen / 8);
 
             iExponentLen = (bb[512 + 4] << 24) + (bb[512 + 5] << 16) + (bb[512 + 6] << 8) + bb[519];
-            Array.Copy(bb, 512 + 512 + 4 - iExponentLen / 8, aucExponent, 0, iExponentLen / 8);
+            Array.Copy(bb, 4 + 512 + 4 + 512 - iExponentLen / 8, aucExponent, 0, iExponentLen / 8);
 
             Array.Copy(bb, 1032, aucKeyInfo, 0, 128);
 
