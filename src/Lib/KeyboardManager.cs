@@ -197,7 +197,7 @@ namespace com.jalrera.mposapi
                 {
                     return System.Text.Encoding.GetEncoding(encoding).GetString(rspBuf, 2, rspBuf[1]);
                 }
-                else if (rspBuf[0] == KEY_ENTER || rspBuf[0] == 255)
+                else if (rspBuf[0] <= 3 || rspBuf[0] == 255)
                 {
                     return null;
                 }

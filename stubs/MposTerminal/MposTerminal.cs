@@ -33,6 +33,9 @@ namespace MposTerminal
         private const int KEY_CANCEL = 0x1B;
         private const int NO_KEY = 255;
         private const int STRING_TIMEOUT = 60000;
+        private const byte STRING_TIMED_OUT = 1;
+        private const byte STRING_CANCELLED = 2;
+        private const byte STRING_SKIPPED = 255;
 
         // The stand-in card.
         private static readonly byte[] ATR = { 0x3B, 0x65, 0x00, 0x00, 0x9C, 0x11, 0x01, 0x01, 0x03 };
@@ -494,7 +497,7 @@ namespace MposTerminal
                 if (key == KEY_ENTER && text.Count > 0)
                     return Cat(new byte[] { 0, (byte)text.Count }, text.ToArray());
                 if (key == KEY_ENTER || key == KEY_CANCEL || key == NO_KEY)
-                    return new byte[] { (byte)key };
+                    return new byte[] { key == KEY_CANCEL ? STRING_CANCELLED : key == NO_KEY ? STRING_TIMED_OUT : STRING_SKIPPED };
                 text.Add((byte)key);
             }
         }

@@ -89,7 +89,12 @@ namespace MposApi.Tests
             terminal.Reader = true;
             ClssManager.Integrate reader = clss.integrate;
             reader.downloadCAPK(Capk(3, new byte[3]));
-            reader.downloadApp(new CLSS_APPLIST());
+            CLSS_APPLIST app = new CLSS_APPLIST();
+            app.ucNoCVMCap = 0x22;
+            app.ucRdClssTxnLmtFlg_McNoDeviceCvm = 1;
+            reader.downloadApp(app);
+            string[] sent = this.log.ToString().Split('\n').First(l => l.StartsWith("CLSS_INTEGRATE_DOWNLOAD_APP")).Trim().Split(' ');
+            Assert.Equal("22 01", string.Join(" ", sent, 1 + 19, 2));
             reader.downloadVisaReaderParam(new CLSS_READER_PARAM());
             reader.downloadVisaAidParam(new CLSS_VISA_AID_PARAM());
             reader.downloadMCReaderParam(new CLSS_READER_PARAM_MC());

@@ -34,11 +34,10 @@ namespace MposApi.Tests
             byte[] status = new byte[1];
             Press("\r");
             Assert.Null(keyboard.kbGetString(0, 1, 10, 0, 0, null, status));
-            Assert.Equal(KeyboardManager.KEY_ENTER, status[0]);
+            Assert.Equal(255, status[0]);
             Press("12\u001b");
-            Exception e = Assert.ThrowsAny<Exception>(() => keyboard.kbGetString(0, 1, 10, 0, 0, null, status));
-            Assert.Equal("KeyboardException", e.GetType().Name);
-            Assert.Equal(KeyboardManager.KEY_CANCEL, status[0]);
+            Assert.Null(keyboard.kbGetString(0, 1, 10, 0, 0, null, status));
+            Assert.Equal(2, status[0]);
         }
     }
 }
