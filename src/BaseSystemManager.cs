@@ -37,7 +37,7 @@ namespace com.jalrera.mposapi
             RespCode respCode = new RespCode();
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_PING, new byte[0], respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.BASE_PING, new byte[0], respCode, new byte[0]);
             }
             catch
             {
@@ -62,7 +62,7 @@ namespace com.jalrera.mposapi
             RespCode respCode = new RespCode();
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_BEEP, new byte[0], respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.BASE_BEEP, new byte[0], respCode, new byte[0]);
             }
             catch
             {
@@ -119,12 +119,12 @@ namespace com.jalrera.mposapi
             byte[] str = new byte[2 * length];
             for (i = 0; i < length; i++)
             {
-                tmp = (int)bcd[offset + i] >> 4;
+                tmp = bcd[offset + i] >> 4;
                 if (tmp > 9) tmp = tmp - 10 + 'A';
                 else tmp += '0';
                 str[2 * i] = (byte)tmp;
 
-                tmp = (int)bcd[offset + i] & 0xf;
+                tmp = bcd[offset + i] & 0xf;
                 if (tmp > 9) tmp = tmp - 10 + 'A';
                 else tmp += '0';
                 str[2 * i + 1] = (byte)tmp;
@@ -137,7 +137,7 @@ namespace com.jalrera.mposapi
             RespCode respCode = new RespCode();
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_SLEEP, new byte[0], respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.BASE_SLEEP, new byte[0], respCode, new byte[0]);
             }
             catch
             {
@@ -158,7 +158,7 @@ namespace com.jalrera.mposapi
             RespCode respCode = new RespCode();
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_SET_DATETIME, data, respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.BASE_SET_DATETIME, data, respCode, new byte[0]);
             }
             catch
             {
@@ -180,7 +180,7 @@ namespace com.jalrera.mposapi
             RespCode respCode = new RespCode();
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_GET_DATETIME, new byte[0], respCode, data);
+                proto.sendRecv(Cmd.CmdType.BASE_GET_DATETIME, new byte[0], respCode, data);
             }
             catch
             {
@@ -204,7 +204,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_READ_SN, new byte[0], respCode, data);
+                proto.sendRecv(Cmd.CmdType.BASE_READ_SN, new byte[0], respCode, data);
             }
             catch
             {
@@ -230,7 +230,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_READ_EXSN, new byte[0], respCode, data);
+                proto.sendRecv(Cmd.CmdType.BASE_READ_EXSN, new byte[0], respCode, data);
                 if (respCode.code == 0)
                 {
                     str = System.Text.Encoding.ASCII.GetString(data, 1, data[0]);
@@ -252,7 +252,7 @@ namespace com.jalrera.mposapi
             RespCode respCode = new RespCode();
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_REBOOT, new byte[0], respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.BASE_REBOOT, new byte[0], respCode, new byte[0]);
             }
             catch
             {
@@ -297,7 +297,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_READ_VER_INFO, new byte[0], respCode, rtnData);
+                proto.sendRecv(Cmd.CmdType.BASE_READ_VER_INFO, new byte[0], respCode, rtnData);
             }
             catch
             {
@@ -321,7 +321,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_READ_TERM_INFO, new byte[0], respCode, rtnData);
+                proto.sendRecv(Cmd.CmdType.BASE_READ_TERM_INFO, new byte[0], respCode, rtnData);
             }
             catch
             {
@@ -345,7 +345,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_BEEF, buffer, respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.BASE_BEEF, buffer, respCode, new byte[0]);
             }
             catch
             {
@@ -388,7 +388,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_HIT, new byte[0], respCode, keyCode);
+                proto.sendRecv(Cmd.CmdType.KBD_HIT, new byte[0], respCode, keyCode);
             }
             catch
             {
@@ -434,7 +434,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_FLUSH, new byte[0], respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.KBD_FLUSH, new byte[0], respCode, new byte[0]);
             }
             catch
             {
@@ -472,7 +472,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.BASE_BATTERY_CHECK, new byte[0], respCode, level);
+                proto.sendRecv(Cmd.CmdType.BASE_BATTERY_CHECK, new byte[0], respCode, level);
             }
             catch
             {
@@ -491,33 +491,33 @@ namespace com.jalrera.mposapi
 
         public byte[] exchangeData(byte type, byte[] data)
         {
-            int TotalSendLen = data.Length;
-            int SendOffset = 0;
-            byte[] lastlist = null;
-            int remainSendLen = TotalSendLen;
+            int totalSendLen = data.Length;
+            int sendOffset = 0;
+            byte[] lastResponse = null;
+            int remainSendLen = totalSendLen;
             while (remainSendLen > 0)
             {
-                int ThisSendLen = remainSendLen > DATA_BLOCK_SEND_MAX ? DATA_BLOCK_SEND_MAX : remainSendLen;
-                byte[] requestBuf = new byte[13 + ThisSendLen];
+                int thisSendLen = remainSendLen > DATA_BLOCK_SEND_MAX ? DATA_BLOCK_SEND_MAX : remainSendLen;
+                byte[] requestBuf = new byte[13 + thisSendLen];
 
                 requestBuf[0] = type;
 
-                requestBuf[1] = (byte)(TotalSendLen >> 24);
-                requestBuf[2] = (byte)(TotalSendLen >> 16);
-                requestBuf[3] = (byte)(TotalSendLen >> 8);
-                requestBuf[4] = (byte)(TotalSendLen & 255);
+                requestBuf[1] = (byte)(totalSendLen >> 24);
+                requestBuf[2] = (byte)(totalSendLen >> 16);
+                requestBuf[3] = (byte)(totalSendLen >> 8);
+                requestBuf[4] = (byte)(totalSendLen & 255);
 
-                requestBuf[5] = (byte)(SendOffset >> 24);
-                requestBuf[6] = (byte)(SendOffset >> 16);
-                requestBuf[7] = (byte)(SendOffset >> 8);
-                requestBuf[8] = (byte)(SendOffset & 255);
+                requestBuf[5] = (byte)(sendOffset >> 24);
+                requestBuf[6] = (byte)(sendOffset >> 16);
+                requestBuf[7] = (byte)(sendOffset >> 8);
+                requestBuf[8] = (byte)(sendOffset & 255);
 
-                requestBuf[9] = (byte)(ThisSendLen >> 24);
-                requestBuf[10] = (byte)(ThisSendLen >> 16);
-                requestBuf[11] = (byte)(ThisSendLen >> 8);
-                requestBuf[12] = (byte)(ThisSendLen & 255);
+                requestBuf[9] = (byte)(thisSendLen >> 24);
+                requestBuf[10] = (byte)(thisSendLen >> 16);
+                requestBuf[11] = (byte)(thisSendLen >> 8);
+                requestBuf[12] = (byte)(thisSendLen & 255);
 
-                Array.Copy(data, SendOffset, requestBuf, 13, ThisSendLen);
+                Array.Copy(data, sendOffset, requestBuf, 13, thisSendLen);
 
                 RespCode respCode = new RespCode();
                 byte[] returnData = new byte[DATA_BLOCK_RECV_MAX];
@@ -527,18 +527,18 @@ namespace com.jalrera.mposapi
                 {
                     if (recvLen > 0)
                     {
-                        lastlist = new byte[recvLen];
-                        Array.Copy(returnData, 0, lastlist, 0, recvLen);
+                        lastResponse = new byte[recvLen];
+                        Array.Copy(returnData, 0, lastResponse, 0, recvLen);
                     }
                 }
                 else
                 {
                     throw new BaseSystemException(respCode.code);
                 }
-                SendOffset += ThisSendLen;
-                remainSendLen -= ThisSendLen;
+                sendOffset += thisSendLen;
+                remainSendLen -= thisSendLen;
             }
-            return lastlist;
+            return lastResponse;
         }
 
         public byte[] calcCMAC(byte[] data)
@@ -553,7 +553,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.CMD_CALC_CMAC, command, respCode, mac);
+                proto.sendRecv(Cmd.CmdType.CMD_CALC_CMAC, command, respCode, mac);
             }
             catch
             {

@@ -48,47 +48,47 @@ namespace com.jalrera.mposapi
             byte[] data;
             int dataLen, trailerLen;
             byte[] trailer;
-            if (respCode == -1114112)
+            if (respCode == DataModel.MPOS_RET_SENSITIVE_CIPHER_DUKPTDES)
             {
                 if (respBuffer.Length < 13)
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 byte[] ksn = new byte[10];
                 Array.Copy(respBuffer, 0, ksn, 0, 10);
                 dataLen = respBuffer[10] << 8 | respBuffer[11] & 0xFF;
                 if (dataLen > respBuffer.Length - 12)
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 data = new byte[dataLen];
                 Array.Copy(respBuffer, 12, data, 0, dataLen);
                 trailerLen = respBuffer[12 + dataLen];
                 if (trailerLen > respBuffer.Length - (12 + dataLen + 1))
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 trailer = new byte[trailerLen];
                 Array.Copy(respBuffer, 12 + dataLen + 1, trailer, 0, trailerLen);
                 return new DataModel.DataWithEncryptionMode(DataModel.EncryptionMode.SENSITIVE_CIPHER_DUKPTDES, data, ksn, trailer);
             }
-            else if (respCode == -1114113)
+            else if (respCode == DataModel.MPOS_RET_SENSITIVE_CIPHER_MSKEY)
             {
                 if (respBuffer.Length < 3)
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 dataLen = respBuffer[0] << 8 | respBuffer[1] & 0xFF;
                 if (dataLen > respBuffer.Length - 2)
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 data = new byte[dataLen];
                 Array.Copy(respBuffer, 2, data, 0, dataLen);
                 trailerLen = respBuffer[2 + dataLen];
                 if (trailerLen > respBuffer.Length - (2 + dataLen + 1))
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 trailer = new byte[trailerLen];
                 Array.Copy(respBuffer, 2 + dataLen + 1, trailer, 0, trailerLen);
@@ -415,7 +415,7 @@ namespace com.jalrera.mposapi
                     int len = readInt32(respBuffer);
                     if (len < 0 || len > respBuffer.Length - 4)
                     {
-                        throw new ProtoException(-4);
+                        throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                     }
                     byte[] data = new byte[len];
                     Array.Copy(respBuffer, 4, data, 0, len);
@@ -959,7 +959,7 @@ namespace com.jalrera.mposapi
                     int len = readInt32(respBuffer);
                     if (len < 0 || len > respBuffer.Length - 4)
                     {
-                        throw new ProtoException(-4);
+                        throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                     }
                     byte[] data = new byte[len];
                     Array.Copy(respBuffer, 4, data, 0, len);
@@ -1015,7 +1015,7 @@ namespace com.jalrera.mposapi
                     int len = readInt32(respBuffer);
                     if (len < 0 || len > respBuffer.Length - 4)
                     {
-                        throw new ProtoException(-4);
+                        throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                     }
                     byte[] data = new byte[len];
                     Array.Copy(respBuffer, 4, data, 0, len);
@@ -1115,11 +1115,9 @@ namespace com.jalrera.mposapi
             {
                 RespCode code = new RespCode();
                 byte[] buffer = clssAppList.serialToBuffer();
-                byte[] src = new byte[buffer.Length];
-                Array.Copy(buffer, 0, src, 0, buffer.Length);
                 try
                 {
-                    proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_APP, src, code, respBuffer);
+                    proto.sendRecv(Cmd.CmdType.CLSS_INTEGRATE_DOWNLOAD_APP, buffer, code, respBuffer);
                 }
                 catch (Exception)
                 {

@@ -131,121 +131,121 @@ namespace com.jalrera.mposapi
             String retString = "";
             switch (retCode)
             {
-                case 0:
+                case EMV_OK:
                     retString = "ok";
                     break;
-                case -1:
+                case ICC_RESET_ERR:
                     retString = "icc reset error";
                     break;
-                case -2:
+                case ICC_CMD_ERR:
                     retString = "icc cmd error";
                     break;
-                case -3:
+                case ICC_BLOCK:
                     retString = "icc blocked";
                     break;
-                case -4:
+                case EMV_RSP_ERR:
                     retString = "icc response code error";
                     break;
-                case -5:
+                case EMV_APP_BLOCK:
                     retString = "app blocked";
                     break;
-                case -6:
+                case EMV_NO_APP:
                     retString = "no app";
                     break;
-                case -7:
+                case EMV_USER_CANCEL:
                     retString = "user cancel";
                     break;
-                case -8:
+                case EMV_TIME_OUT:
                     retString = "time out";
                     break;
-                case -9:
+                case EMV_DATA_ERR:
                     retString = "card data error";
                     break;
-                case -10:
+                case EMV_NOT_ACCEPT:
                     retString = "transaction not accepted";
                     break;
-                case -11:
+                case EMV_DENIAL:
                     retString = "transaction denied";
                     break;
-                case -12:
+                case EMV_KEY_EXP:
                     retString = "key expired";
                     break;
-                case -13:
+                case EMV_NO_PINPAD:
                     retString = "no pinpad";
                     break;
-                case -14:
+                case EMV_NO_PASSWORD:
                     retString = "no pin";
                     break;
-                case -15:
+                case EMV_SUM_ERR:
                     retString = "capk checksum error";
                     break;
-                case -16:
+                case EMV_NOT_FOUND:
                     retString = "data not found";
                     break;
-                case -17:
+                case EMV_NO_DATA:
                     retString = "no specified data";
                     break;
-                case -18:
+                case EMV_OVERFLOW:
                     retString = "data overflow";
                     break;
-                case -19:
+                case NO_TRANS_LOG:
                     retString = "no trans log entry";
                     break;
-                case -20:
+                case RECORD_NOTEXIST:
                     retString = "no record";
                     break;
-                case -21:
+                case LOGITEM_NOTEXIST:
                     retString = "no log item";
                     break;
-                case -22:
+                case ICC_RSP_6985:
                     retString = "icc response code 6985";
                     break;
-                case -23:
+                case CLSS_USE_CONTACT:
                     retString = "use contact interface";
                     break;
-                case -24:
+                case EMV_FILE_ERR:
                     retString = "emv file error";
                     break;
-                case -25:
+                case CLSS_TERMINATE:
                     retString = "clss transaction terminated";
                     break;
-                case -26:
+                case CLSS_FAILED:
                     retString = "clss transaction failed";
                     break;
-                case -27:
+                case CLSS_DECLINE:
                     retString = "clss transaction declined";
                     break;
-                case -30:
+                case EMV_PARAM_ERR:
                     retString = "param error";
                     break;
-                case -31:
+                case CLSS_WAVE2_OVERSEA:
 	                retString = "CLSS_ERR_WAVE2_OVERSEA";                                
                     break;
-                case -32:
+                case CLSS_WAVE2_TERMINATED:
 	                retString = "wave2 DDA response TLV format error";
                     break;
-                case -33:
+                case CLSS_WAVE2_US_CARD:
 	                retString = "CLSS_ERR_WAVE2_US_CARD";                                
                     break;
-                case -34:
+                case CLSS_WAVE3_INS_CARD:
                     retString = "CLSS_ERR_WAVE3_INS_CARD";                                
                     break;
-                case -35:
+                case CLSS_RESELECT_APP:
 	                retString = "need reselect app";
                     break;
-                case -36:
+                case CLSS_CARD_EXPIRED:
 	                retString = "card expired";
                     break;
-                case -37:
+                case EMV_NO_APP_PPSE_ERR:
                     retString = "no app and PPSE sel error";
                     break;
-                case -38:
+                case CLSS_USE_VSDC:
 	                retString = "use VSDC";
                     break;
-                case -39:
+                case CLSS_CVMDECLINE:
 	                retString = "CVM result in decline for AE";
                     break;
-                case -40:
+                case CLSS_REFER_CONSUMER_DEVICE:
 	                retString = "GPO response 6986";
                     break;
                 default:
@@ -340,48 +340,48 @@ namespace com.jalrera.mposapi
                 DataModel.DataWithEncryptionMode encryptData = new DataModel.DataWithEncryptionMode(DataModel.EncryptionMode.CLEAR, tlvBuffer, null, null);
                 return encryptData;
             }
-            else if (resp.code == -1114112)
+            else if (resp.code == DataModel.MPOS_RET_SENSITIVE_CIPHER_DUKPTDES)
             {
                 if (respBuffer.Length < 13)
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 byte[] ksn = new byte[10];
                 Array.Copy(respBuffer, 0, ksn, 0, 10);
                 int len1 = (respBuffer[10] << 8) | (respBuffer[11] & 0xFF);
                 if (len1 > (respBuffer.Length - 12))
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 byte[] cipherDataBuffer = new byte[len1];
                 Array.Copy(respBuffer, 12, cipherDataBuffer, 0, len1);
                 int len2 = respBuffer[12 + len1];
                 if (len2 > (respBuffer.Length - (12 + len1 + 1)))
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 byte[] dataKsn = new byte[len2];
                 Array.Copy(respBuffer, 12 + len1 + 1, dataKsn, 0, len2);
                 DataModel.DataWithEncryptionMode encryptData = new DataModel.DataWithEncryptionMode(DataModel.EncryptionMode.SENSITIVE_CIPHER_DUKPTDES, cipherDataBuffer, ksn, dataKsn);
                 return encryptData;
             }
-            else if (resp.code == -1114113)
+            else if (resp.code == DataModel.MPOS_RET_SENSITIVE_CIPHER_MSKEY)
             {
                 if (respBuffer.Length < 3)
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 int len1 = (respBuffer[0] << 8) | (respBuffer[1] & 0xFF);
                 if (len1 > (respBuffer.Length - 2))
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 byte[] cipherDataBuffer = new byte[len1];
                 Array.Copy(respBuffer, 2, cipherDataBuffer, 0, len1);
                 int len2 = respBuffer[2 + len1];
                 if (len2 > (respBuffer.Length - (2 + len1 + 1)))
                 {
-                    throw new ProtoException(-4);
+                    throw new ProtoException(ProtoException.PROTO_ERR_DATA_FORMAT);
                 }
                 byte[] dataKsn = new byte[len2];
                 Array.Copy(respBuffer, 2 + len1 + 1, dataKsn, 0, len2);
@@ -498,7 +498,7 @@ namespace com.jalrera.mposapi
                 throw;
             }
 
-            if (resp.code == 0)
+            if (resp.code == EMV_OK)
             {
                 return System.Text.Encoding.ASCII.GetString(respBuffer, 1, respBuffer[0]);
             }
@@ -521,7 +521,7 @@ namespace com.jalrera.mposapi
                 throw;
             }
 
-            if (resp.code == 0)
+            if (resp.code == EMV_OK)
             {
                 return;
             }
@@ -1278,14 +1278,13 @@ namespace com.jalrera.mposapi
                 len = asc.Length;
             }
 
-            byte[] abt = new byte[len];
             if (len >= 2)
             {
                 len = len / 2;
             }
 
             byte[] bbt = new byte[len];
-            abt = System.Text.Encoding.ASCII.GetBytes(asc);
+            byte[] abt = System.Text.Encoding.ASCII.GetBytes(asc);
             int j, k;
 
             for (int p = 0; p < asc.Length / 2; p++)
@@ -1316,9 +1315,7 @@ namespace com.jalrera.mposapi
                 	k = abt[2 * p + 1] - 'A' + 0x0a;
                 }
 
-                int a = (j << 4) + k;
-                byte b = (byte)a;
-                bbt[p] = b;
+                bbt[p] = (byte)((j << 4) + k);
             }
             return bbt;
         }
@@ -1327,10 +1324,10 @@ namespace com.jalrera.mposapi
         {
             RespCode resp = new RespCode();
 
-            byte[] Amt = str2Bcd(authAmt);
+            byte[] authAmtBcd = str2Bcd(authAmt);
             byte[] cashBackAmtBcd = str2Bcd(cashBackAmt);
             byte[] txBuffer = new byte[12];
-            Array.Copy(Amt, 0, txBuffer, 6 - Amt.Length, Amt.Length);
+            Array.Copy(authAmtBcd, 0, txBuffer, 6 - authAmtBcd.Length, authAmtBcd.Length);
             Array.Copy(cashBackAmtBcd, 0, txBuffer, 12 - cashBackAmtBcd.Length, cashBackAmtBcd.Length);
 
 

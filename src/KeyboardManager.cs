@@ -27,16 +27,16 @@ namespace com.jalrera.mposapi
         /// </summary>
         /// 
         public const int KEY_CLEAR = 0x08;
-        public const int KEY0 = (int)'0';
-        public const int KEY1 = (int)'1';
-        public const int KEY2 = (int)'2';
-        public const int KEY3 = (int)'3';
-        public const int KEY4 = (int)'4';
-        public const int KEY5 = (int)'5';
-        public const int KEY6 = (int)'6';
-        public const int KEY7 = (int)'7';
-        public const int KEY8 = (int)'8';
-        public const int KEY9 = (int)'9';
+        public const int KEY0 = '0';
+        public const int KEY1 = '1';
+        public const int KEY2 = '2';
+        public const int KEY3 = '3';
+        public const int KEY4 = '4';
+        public const int KEY5 = '5';
+        public const int KEY6 = '6';
+        public const int KEY7 = '7';
+        public const int KEY8 = '8';
+        public const int KEY9 = '9';
         /// <summary>
         /// virtual key:CANCEL.
         /// </summary>
@@ -100,7 +100,7 @@ namespace com.jalrera.mposapi
             cfg.receiveTimeout += timeout;
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_GET_KEY, reqBuf, respCode, rspBuf);
+                proto.sendRecv(Cmd.CmdType.KBD_GET_KEY, reqBuf, respCode, rspBuf);
                 
             }
             catch
@@ -179,7 +179,7 @@ namespace com.jalrera.mposapi
             cfg.receiveTimeout += 60 * 1000;
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_GET_STRING, reqBuf, respCode, rspBuf);
+                proto.sendRecv(Cmd.CmdType.KBD_GET_STRING, reqBuf, respCode, rspBuf);
             }
             catch
             {
@@ -243,7 +243,7 @@ namespace com.jalrera.mposapi
             cfg.receiveTimeout += timeout * 1000;
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_GET_HZ_STRING, reqBuf, respCode, rspBuf);
+                proto.sendRecv(Cmd.CmdType.KBD_GET_HZ_STRING, reqBuf, respCode, rspBuf);
             }
             catch
             {
@@ -295,7 +295,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_BACKLIGHT, b, respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.KBD_BACKLIGHT, b, respCode, new byte[0]);
             }
             catch
             {
@@ -335,7 +335,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_LOCK, b, respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.KBD_LOCK, b, respCode, new byte[0]);
             }
             catch
             {
@@ -374,7 +374,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_CHECK, b, respCode, rtnData);
+                proto.sendRecv(Cmd.CmdType.KBD_CHECK, b, respCode, rtnData);
             }
             catch
             {
@@ -403,7 +403,7 @@ namespace com.jalrera.mposapi
 
             try
             {
-                int recvLen = proto.sendRecv(Cmd.CmdType.KBD_MUTE, b, respCode, new byte[0]);
+                proto.sendRecv(Cmd.CmdType.KBD_MUTE, b, respCode, new byte[0]);
             }
             catch
             {

@@ -174,7 +174,7 @@ namespace com.jalrera.mposapi
                 
 			    TrackDataOutput output=new TrackDataOutput(track1,track2,track3,"", EncryptionMode.CLEAR, null,serviceCode);
 			    return output;
-		    }else if (respCode.code == -1114112)
+		    }else if (respCode.code == MPOS_RET_SENSITIVE_CIPHER_DUKPTDES)
 		    {
                 byte[] ksn = new byte[10];
                 Array.Copy(buffer, 0, ksn, 0, 10);
@@ -198,7 +198,7 @@ namespace com.jalrera.mposapi
                 TrackDataOutput output = new TrackDataOutput(track1, track2, track3,System.Text.Encoding.ASCII.GetString(maskedPan), EncryptionMode.SENSITIVE_CIPHER_DUKPTDES, ksn,serviceCode);
 			    return output;
 		    }
-		    else if(respCode.code==-1114113){
+		    else if(respCode.code==MPOS_RET_SENSITIVE_CIPHER_MSKEY){
                 int track1Len = buffer[0];
                 int track2Len = buffer[1 + track1Len];
                 int track3Len = buffer[1 + track1Len + 1 + track2Len];

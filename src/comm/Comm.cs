@@ -72,9 +72,9 @@ namespace com.jalrera.mposapi.comm
                 try
                 {
                     blClient = new BluetoothClient();
-                    BluetoothAddress abc = BluetoothAddress.Parse("002233445566");
-                    BluetoothAddress.TryParse(cfg.bluetoothMac, out abc);
-                    blClient.Connect(abc, serviceId);  
+                    BluetoothAddress address = BluetoothAddress.Parse("002233445566");
+                    BluetoothAddress.TryParse(cfg.bluetoothMac, out address);
+                    blClient.Connect(address, serviceId);  
                     blStream = blClient.GetStream();
                     isBTConnected = true;
                 }

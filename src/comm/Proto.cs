@@ -76,7 +76,7 @@ namespace com.jalrera.mposapi.comm {
 	        switch (cmd) {
 		        case Cmd.CmdType.EMV_CALLBACK_WAIT_APP_SEL:
 		        {
-			        int tryCnt = (int)resp[0];
+			        int tryCnt = resp[0];
 			        int appNum = resp[1];
 			        int datalen = (new EMV_APPLIST()).serialToBuffer().Length;
 			        EMV_APPLIST[] apps = new EMV_APPLIST[appNum];
@@ -88,13 +88,13 @@ namespace com.jalrera.mposapi.comm {
 			        if (emvCallbackHandler != null) {
 				        iRet = emvCallbackHandler.onWaitAppSel(tryCnt, appNum, apps);
 			        } else {
-				        iRet = (-7);
+				        iRet = EmvManager.EMV_USER_CANCEL;
 			        }
 			        break;
 		        }
 		        case Cmd.CmdType.EMV_CALLBACK_CAND_APP_SEL:
 		        {
-			        int tryCnt = (int)resp[0];
+			        int tryCnt = resp[0];
 			        int appNum = resp[1];
 			        int datalen = (new EMV_CANDLIST()).serialToBuffer().Length;
 			        EMV_CANDLIST[] apps = new EMV_CANDLIST[appNum];
@@ -106,7 +106,7 @@ namespace com.jalrera.mposapi.comm {
 			        if (emvCallbackHandler != null) {
 				        iRet = emvCallbackHandler.onCandAppSel(tryCnt, appNum, apps);
 			        } else {
-				        iRet = (-7);
+				        iRet = EmvManager.EMV_USER_CANCEL;
 			        }
 			        break;
 		        }
@@ -122,7 +122,7 @@ namespace com.jalrera.mposapi.comm {
 			        {
 				        iRet = emvCallbackHandler.onInputAmount(amts);
 			        } else {
-				        iRet = (-7);
+				        iRet = EmvManager.EMV_USER_CANCEL;
 			        }
 			        if(iRet == 0)
 			        {
@@ -168,7 +168,7 @@ namespace com.jalrera.mposapi.comm {
 			        if(emvCallbackHandler != null){
 				        iRet = emvCallbackHandler.onGetHolderPwd(flag, lefttime, entrytimes, status);
 			        }else{
-				        iRet = (-7);
+				        iRet = EmvManager.EMV_USER_CANCEL;
 			        }
 			        break;
 		        }
@@ -177,7 +177,7 @@ namespace com.jalrera.mposapi.comm {
 			        if (emvCallbackHandler != null) {
 				        iRet = emvCallbackHandler.onReferProc();
 			        } else {
-				        iRet = (2);
+				        iRet = EmvManager.EMV_REFER_DENIAL;
 			        }
 			        break;
 		        }
@@ -191,7 +191,7 @@ namespace com.jalrera.mposapi.comm {
 			        if (emvCallbackHandler != null) {
 				        iRet = emvCallbackHandler.onOnlineProc(respCode, IAD, script1, script2);
 			        } else {
-				        iRet = (3);
+				        iRet = EmvManager.EMV_ONLINE_DENIAL;
 			        }
 			        if (iRet == 0) {
 				        int datalen1 = IAD[0];
@@ -230,14 +230,14 @@ namespace com.jalrera.mposapi.comm {
 		        {
 			        short tag = (short)((resp[0] << 8) | (resp[1] & 0xff));
 			        int len = (resp[2] << 24) | (resp[3] << 16) | (resp[4] << 8) | (resp[5] & 0xff);
-			        byte[] value = new byte[(int)len];
+			        byte[] value = new byte[len];
 			        if (emvCallbackHandler != null) {
-				        iRet = emvCallbackHandler.onUnknownTLVData(tag, (int)len, value);
+				        iRet = emvCallbackHandler.onUnknownTLVData(tag, len, value);
 			        } else {
-				        iRet = (-1);
+				        iRet = EmvManager.EMV_UNKNOWN_TAG_VALUE_IGNORED;
 			        }
 			        if(iRet == 0){
-				        data = new byte[4+(int)len];
+				        data = new byte[4+len];
 				        Array.Copy(value, 0, data, 4, len);
 			        }
 			        break;
