@@ -19,19 +19,19 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[25 + stPreProcInfo.serialToBuffer().Length];
-			System.Array.Copy(TACDenial, 0, bufferedStream, 0, 6);
-			System.Array.Copy(TACOnline, 0, bufferedStream, 6, 6);
-			System.Array.Copy(TACDefault, 0, bufferedStream, 12, 6);
-			bufferedStream[18] = ucCVMCap;
-			bufferedStream[19] = ucNoCVMCap;
-			bufferedStream[20] = ucRdClssTxnLmtFlg_McNoDeviceCvm;
-			bufferedStream[21] = (byte)(ulRdClssTxnLmt_McNoDeviceCvm >> 24);
-			bufferedStream[22] = (byte)(ulRdClssTxnLmt_McNoDeviceCvm >> 16);
-			bufferedStream[23] = (byte)(ulRdClssTxnLmt_McNoDeviceCvm >> 8);
-			bufferedStream[24] = (byte)(ulRdClssTxnLmt_McNoDeviceCvm & 255);
-			System.Array.Copy(stPreProcInfo.serialToBuffer(), 0, bufferedStream, 25, stPreProcInfo.serialToBuffer().Length);
-			return bufferedStream;
+			byte[] buffer = new byte[25 + stPreProcInfo.serialToBuffer().Length];
+			System.Array.Copy(TACDenial, 0, buffer, 0, 6);
+			System.Array.Copy(TACOnline, 0, buffer, 6, 6);
+			System.Array.Copy(TACDefault, 0, buffer, 12, 6);
+			buffer[18] = ucCVMCap;
+			buffer[19] = ucNoCVMCap;
+			buffer[20] = ucRdClssTxnLmtFlg_McNoDeviceCvm;
+			buffer[21] = (byte)(ulRdClssTxnLmt_McNoDeviceCvm >> 24);
+			buffer[22] = (byte)(ulRdClssTxnLmt_McNoDeviceCvm >> 16);
+			buffer[23] = (byte)(ulRdClssTxnLmt_McNoDeviceCvm >> 8);
+			buffer[24] = (byte)(ulRdClssTxnLmt_McNoDeviceCvm & 255);
+			System.Array.Copy(stPreProcInfo.serialToBuffer(), 0, buffer, 25, stPreProcInfo.serialToBuffer().Length);
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

@@ -39,38 +39,38 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[819];
-			bufferedStream[0] = (byte)(FloorLimit >> 24);
-			bufferedStream[1] = (byte)(FloorLimit >> 16);
-			bufferedStream[2] = (byte)(FloorLimit >> 8);
-			bufferedStream[3] = (byte)(FloorLimit & 255);
-			bufferedStream[4] = (byte)(Threshold >> 24);
-			bufferedStream[5] = (byte)(Threshold >> 16);
-			bufferedStream[6] = (byte)(Threshold >> 8);
-			bufferedStream[7] = (byte)(Threshold & 255);
-			bufferedStream[8] = (byte)(usUDOLLen / 256);
-			bufferedStream[9] = (byte)(usUDOLLen % 256);
-			System.Array.Copy(uDOL, 0, bufferedStream, 10, 256);
-			bufferedStream[266] = TargetPer;
-			bufferedStream[267] = MaxTargetPer;
-			bufferedStream[268] = FloorLimitCheck;
-			bufferedStream[269] = RandTransSel;
-			bufferedStream[270] = VelocityCheck;
-			System.Array.Copy(TACDenial, 0, bufferedStream, 271, 6);
-			System.Array.Copy(TACOnline, 0, bufferedStream, 277, 6);
-			System.Array.Copy(TACDefault, 0, bufferedStream, 283, 6);
-			System.Array.Copy(AcquirerId, 0, bufferedStream, 289, 6);
-			System.Array.Copy(dDOL, 0, bufferedStream, 295, 256);
-			System.Array.Copy(tDOL, 0, bufferedStream, 551, 256);
-			System.Array.Copy(Version, 0, bufferedStream, 807, 3);
-			bufferedStream[810] = ForceOnline;
-			System.Array.Copy(MagAvn, 0, bufferedStream, 811, 3);
-			bufferedStream[814] = ucMagSupportFlg;
-			bufferedStream[815] = ucMagStrCVMCapWithCVM;
-			bufferedStream[816] = ucMagStrCVMCapNoCVM;
-			bufferedStream[817] = ucKernelConfig;
-			bufferedStream[818] = ucRFU;
-			return bufferedStream;
+			byte[] buffer = new byte[819];
+			buffer[0] = (byte)(FloorLimit >> 24);
+			buffer[1] = (byte)(FloorLimit >> 16);
+			buffer[2] = (byte)(FloorLimit >> 8);
+			buffer[3] = (byte)(FloorLimit & 255);
+			buffer[4] = (byte)(Threshold >> 24);
+			buffer[5] = (byte)(Threshold >> 16);
+			buffer[6] = (byte)(Threshold >> 8);
+			buffer[7] = (byte)(Threshold & 255);
+			buffer[8] = (byte)(usUDOLLen / 256);
+			buffer[9] = (byte)(usUDOLLen % 256);
+			System.Array.Copy(uDOL, 0, buffer, 10, 256);
+			buffer[266] = TargetPer;
+			buffer[267] = MaxTargetPer;
+			buffer[268] = FloorLimitCheck;
+			buffer[269] = RandTransSel;
+			buffer[270] = VelocityCheck;
+			System.Array.Copy(TACDenial, 0, buffer, 271, 6);
+			System.Array.Copy(TACOnline, 0, buffer, 277, 6);
+			System.Array.Copy(TACDefault, 0, buffer, 283, 6);
+			System.Array.Copy(AcquirerId, 0, buffer, 289, 6);
+			System.Array.Copy(dDOL, 0, buffer, 295, 256);
+			System.Array.Copy(tDOL, 0, buffer, 551, 256);
+			System.Array.Copy(Version, 0, buffer, 807, 3);
+			buffer[810] = ForceOnline;
+			System.Array.Copy(MagAvn, 0, buffer, 811, 3);
+			buffer[814] = ucMagSupportFlg;
+			buffer[815] = ucMagStrCVMCapWithCVM;
+			buffer[816] = ucMagStrCVMCapNoCVM;
+			buffer[817] = ucKernelConfig;
+			buffer[818] = ucRFU;
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

@@ -10,13 +10,13 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[8];
-			bufferedStream[0] = (byte)(ulTermFLmt >> 24);
-			bufferedStream[1] = (byte)(ulTermFLmt >> 16);
-			bufferedStream[2] = (byte)(ulTermFLmt >> 8);
-			bufferedStream[3] = (byte)(ulTermFLmt & 255);
-			System.Array.Copy(aucRFU, 0, bufferedStream, 4, 4);
-			return bufferedStream;
+			byte[] buffer = new byte[8];
+			buffer[0] = (byte)(ulTermFLmt >> 24);
+			buffer[1] = (byte)(ulTermFLmt >> 16);
+			buffer[2] = (byte)(ulTermFLmt >> 8);
+			buffer[3] = (byte)(ulTermFLmt & 255);
+			System.Array.Copy(aucRFU, 0, buffer, 4, 4);
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

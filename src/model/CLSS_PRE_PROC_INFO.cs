@@ -27,37 +27,37 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[50];
-			bufferedStream[0] = (byte)(ulTermFLmt >> 24);
-			bufferedStream[1] = (byte)(ulTermFLmt >> 16);
-			bufferedStream[2] = (byte)(ulTermFLmt >> 8);
-			bufferedStream[3] = (byte)(ulTermFLmt & 255);
-			bufferedStream[4] = (byte)(ulRdClssTxnLmt >> 24);
-			bufferedStream[5] = (byte)(ulRdClssTxnLmt >> 16);
-			bufferedStream[6] = (byte)(ulRdClssTxnLmt >> 8);
-			bufferedStream[7] = (byte)(ulRdClssTxnLmt & 255);
-			bufferedStream[8] = (byte)(ulRdCVMLmt >> 24);
-			bufferedStream[9] = (byte)(ulRdCVMLmt >> 16);
-			bufferedStream[10] = (byte)(ulRdCVMLmt >> 8);
-			bufferedStream[11] = (byte)(ulRdCVMLmt & 255);
-			bufferedStream[12] = (byte)(ulRdClssFLmt >> 24);
-			bufferedStream[13] = (byte)(ulRdClssFLmt >> 16);
-			bufferedStream[14] = (byte)(ulRdClssFLmt >> 8);
-			bufferedStream[15] = (byte)(ulRdClssFLmt & 255);
-			System.Array.Copy(aucAID, 0, bufferedStream, 16, 17);
-			bufferedStream[33] = ucAidLen;
-			bufferedStream[34] = ucKernType;
-			bufferedStream[35] = ucSelFlg;
-			bufferedStream[36] = ucCrypto17Flg;
-			bufferedStream[37] = ucZeroAmtNoAllowed;
-			bufferedStream[38] = ucStatusCheckFlg;
-			System.Array.Copy(aucReaderTTQ, 0, bufferedStream, 39, 5);
-			bufferedStream[44] = ucTermFLmtFlg;
-			bufferedStream[45] = ucRdClssTxnLmtFlg;
-			bufferedStream[46] = ucRdCVMLmtFlg;
-			bufferedStream[47] = ucRdClssFLmtFlg;
-			System.Array.Copy(aucRFU, 0, bufferedStream, 48, 2);
-			return bufferedStream;
+			byte[] buffer = new byte[50];
+			buffer[0] = (byte)(ulTermFLmt >> 24);
+			buffer[1] = (byte)(ulTermFLmt >> 16);
+			buffer[2] = (byte)(ulTermFLmt >> 8);
+			buffer[3] = (byte)(ulTermFLmt & 255);
+			buffer[4] = (byte)(ulRdClssTxnLmt >> 24);
+			buffer[5] = (byte)(ulRdClssTxnLmt >> 16);
+			buffer[6] = (byte)(ulRdClssTxnLmt >> 8);
+			buffer[7] = (byte)(ulRdClssTxnLmt & 255);
+			buffer[8] = (byte)(ulRdCVMLmt >> 24);
+			buffer[9] = (byte)(ulRdCVMLmt >> 16);
+			buffer[10] = (byte)(ulRdCVMLmt >> 8);
+			buffer[11] = (byte)(ulRdCVMLmt & 255);
+			buffer[12] = (byte)(ulRdClssFLmt >> 24);
+			buffer[13] = (byte)(ulRdClssFLmt >> 16);
+			buffer[14] = (byte)(ulRdClssFLmt >> 8);
+			buffer[15] = (byte)(ulRdClssFLmt & 255);
+			System.Array.Copy(aucAID, 0, buffer, 16, 17);
+			buffer[33] = ucAidLen;
+			buffer[34] = ucKernType;
+			buffer[35] = ucSelFlg;
+			buffer[36] = ucCrypto17Flg;
+			buffer[37] = ucZeroAmtNoAllowed;
+			buffer[38] = ucStatusCheckFlg;
+			System.Array.Copy(aucReaderTTQ, 0, buffer, 39, 5);
+			buffer[44] = ucTermFLmtFlg;
+			buffer[45] = ucRdClssTxnLmtFlg;
+			buffer[46] = ucRdCVMLmtFlg;
+			buffer[47] = ucRdClssFLmtFlg;
+			System.Array.Copy(aucRFU, 0, buffer, 48, 2);
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

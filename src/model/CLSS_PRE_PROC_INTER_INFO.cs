@@ -24,21 +24,21 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[38];
-			System.Array.Copy(aucAID, 0, bufferedStream, 0, 17);
-			bufferedStream[17] = ucAidLen;
-			bufferedStream[18] = ucZeroAmtFlg;
-			bufferedStream[19] = ucStatusCheckFlg;
-			System.Array.Copy(aucReaderTTQ, 0, bufferedStream, 20, 5);
-			bufferedStream[25] = ucCLAppNotAllowed;
-			bufferedStream[26] = ucTermFLmtExceed;
-			bufferedStream[27] = ucRdCLTxnLmtExceed;
-			bufferedStream[28] = ucRdCVMLmtExceed;
-			bufferedStream[29] = ucRdCLFLmtExceed;
-			bufferedStream[30] = ucTermFLmtFlg;
-			System.Array.Copy(aucTermFLmt, 0, bufferedStream, 31, 5);
-			System.Array.Copy(aucRFU, 0, bufferedStream, 36, 2);
-			return bufferedStream;
+			byte[] buffer = new byte[38];
+			System.Array.Copy(aucAID, 0, buffer, 0, 17);
+			buffer[17] = ucAidLen;
+			buffer[18] = ucZeroAmtFlg;
+			buffer[19] = ucStatusCheckFlg;
+			System.Array.Copy(aucReaderTTQ, 0, buffer, 20, 5);
+			buffer[25] = ucCLAppNotAllowed;
+			buffer[26] = ucTermFLmtExceed;
+			buffer[27] = ucRdCLTxnLmtExceed;
+			buffer[28] = ucRdCVMLmtExceed;
+			buffer[29] = ucRdCLFLmtExceed;
+			buffer[30] = ucTermFLmtFlg;
+			System.Array.Copy(aucTermFLmt, 0, buffer, 31, 5);
+			System.Array.Copy(aucRFU, 0, buffer, 36, 2);
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

@@ -34,28 +34,28 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[314];
-			bufferedStream[0] = (byte)(ulReferCurrCon >> 24);
-			bufferedStream[1] = (byte)(ulReferCurrCon >> 16);
-			bufferedStream[2] = (byte)(ulReferCurrCon >> 8);
-			bufferedStream[3] = (byte)(ulReferCurrCon & 255);
-			bufferedStream[4] = (byte)(usMchLocLen / 256);
-			bufferedStream[5] = (byte)(usMchLocLen % 256);
-			System.Array.Copy(aucMchNameLoc, 0, bufferedStream, 6, 257);
-			System.Array.Copy(aucMerchCatCode, 0, bufferedStream, 263, 2);
-			System.Array.Copy(aucMerchantID, 0, bufferedStream, 265, 15);
-			System.Array.Copy(AcquierId, 0, bufferedStream, 280, 6);
-			System.Array.Copy(aucTmID, 0, bufferedStream, 286, 8);
-			bufferedStream[294] = ucTmType;
-			System.Array.Copy(aucTmCap, 0, bufferedStream, 295, 3);
-			System.Array.Copy(aucTmCapAd, 0, bufferedStream, 298, 5);
-			System.Array.Copy(aucTmCntrCode, 0, bufferedStream, 303, 2);
-			System.Array.Copy(aucTmTransCur, 0, bufferedStream, 305, 2);
-			bufferedStream[307] = ucTmTransCurExp;
-			System.Array.Copy(aucTmRefCurCode, 0, bufferedStream, 308, 2);
-			bufferedStream[310] = ucTmRefCurExp;
-			System.Array.Copy(aucRFU, 0, bufferedStream, 311, 3);
-			return bufferedStream;
+			byte[] buffer = new byte[314];
+			buffer[0] = (byte)(ulReferCurrCon >> 24);
+			buffer[1] = (byte)(ulReferCurrCon >> 16);
+			buffer[2] = (byte)(ulReferCurrCon >> 8);
+			buffer[3] = (byte)(ulReferCurrCon & 255);
+			buffer[4] = (byte)(usMchLocLen / 256);
+			buffer[5] = (byte)(usMchLocLen % 256);
+			System.Array.Copy(aucMchNameLoc, 0, buffer, 6, 257);
+			System.Array.Copy(aucMerchCatCode, 0, buffer, 263, 2);
+			System.Array.Copy(aucMerchantID, 0, buffer, 265, 15);
+			System.Array.Copy(AcquierId, 0, buffer, 280, 6);
+			System.Array.Copy(aucTmID, 0, buffer, 286, 8);
+			buffer[294] = ucTmType;
+			System.Array.Copy(aucTmCap, 0, buffer, 295, 3);
+			System.Array.Copy(aucTmCapAd, 0, buffer, 298, 5);
+			System.Array.Copy(aucTmCntrCode, 0, buffer, 303, 2);
+			System.Array.Copy(aucTmTransCur, 0, buffer, 305, 2);
+			buffer[307] = ucTmTransCurExp;
+			System.Array.Copy(aucTmRefCurCode, 0, buffer, 308, 2);
+			buffer[310] = ucTmRefCurExp;
+			System.Array.Copy(aucRFU, 0, buffer, 311, 3);
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

@@ -32,24 +32,24 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[52];
-			System.Array.Copy(aucMerchCatCode, 0, bufferedStream, 0, 2);
-			System.Array.Copy(aucMerchantID, 0, bufferedStream, 2, 15);
-			System.Array.Copy(AcquierId, 0, bufferedStream, 17, 6);
-			System.Array.Copy(aucTmID, 0, bufferedStream, 23, 8);
-			bufferedStream[31] = ucTmType;
-			System.Array.Copy(aucTmCap, 0, bufferedStream, 32, 3);
-			System.Array.Copy(aucTmCapAd, 0, bufferedStream, 35, 5);
-			bufferedStream[40] = ucTmCntrCodeFlg;
-			System.Array.Copy(aucTmCntrCode, 0, bufferedStream, 41, 2);
-			bufferedStream[43] = ucTmTransCurFlg;
-			System.Array.Copy(aucTmTransCur, 0, bufferedStream, 44, 2);
-			bufferedStream[46] = ucTransCurExpFlg;
-			bufferedStream[47] = ucTransCurExp;
-			bufferedStream[48] = ucTransCateCodeFlg;
-			bufferedStream[49] = ucTransCateCode;
-			System.Array.Copy(aucRFU, 0, bufferedStream, 50, 2);
-			return bufferedStream;
+			byte[] buffer = new byte[52];
+			System.Array.Copy(aucMerchCatCode, 0, buffer, 0, 2);
+			System.Array.Copy(aucMerchantID, 0, buffer, 2, 15);
+			System.Array.Copy(AcquierId, 0, buffer, 17, 6);
+			System.Array.Copy(aucTmID, 0, buffer, 23, 8);
+			buffer[31] = ucTmType;
+			System.Array.Copy(aucTmCap, 0, buffer, 32, 3);
+			System.Array.Copy(aucTmCapAd, 0, buffer, 35, 5);
+			buffer[40] = ucTmCntrCodeFlg;
+			System.Array.Copy(aucTmCntrCode, 0, buffer, 41, 2);
+			buffer[43] = ucTmTransCurFlg;
+			System.Array.Copy(aucTmTransCur, 0, buffer, 44, 2);
+			buffer[46] = ucTransCurExpFlg;
+			buffer[47] = ucTransCurExp;
+			buffer[48] = ucTransCateCodeFlg;
+			buffer[49] = ucTransCateCode;
+			System.Array.Copy(aucRFU, 0, buffer, 50, 2);
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

@@ -30,26 +30,26 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[34];
-			bufferedStream[0] = ucMaxLifeTimeTornFlg;
-			System.Array.Copy(aucMaxLifeTimeTorn, 0, bufferedStream, 1, 2);
-			bufferedStream[3] = ucMaxNumberTornFlg;
-			bufferedStream[4] = ucMaxNumberTorn;
-			bufferedStream[5] = ucBalanceBeforeGACFlg;
-			System.Array.Copy(aucBalanceBeforeGAC, 0, bufferedStream, 6, 6);
-			bufferedStream[12] = ucBalanceAfterGACFlg;
-			System.Array.Copy(aucBalanceAfterGAC, 0, bufferedStream, 13, 6);
-			bufferedStream[19] = ucMobileSupFlg;
-			bufferedStream[20] = ucMobileSup;
-			bufferedStream[21] = ucHoldTimeValueFlg;
-			bufferedStream[22] = ucHoldTimeValue;
-			bufferedStream[23] = ucInterDevSerNumFlg;
-			System.Array.Copy(aucInterDevSerNum, 0, bufferedStream, 24, 4);
-			bufferedStream[28] = ucKernelIDFlg;
-			bufferedStream[29] = ucKernelID;
-			bufferedStream[30] = ucMsgHoldTimeFlg;
-			System.Array.Copy(aucMsgHoldTime, 0, bufferedStream, 31, 3);
-			return bufferedStream;
+			byte[] buffer = new byte[34];
+			buffer[0] = ucMaxLifeTimeTornFlg;
+			System.Array.Copy(aucMaxLifeTimeTorn, 0, buffer, 1, 2);
+			buffer[3] = ucMaxNumberTornFlg;
+			buffer[4] = ucMaxNumberTorn;
+			buffer[5] = ucBalanceBeforeGACFlg;
+			System.Array.Copy(aucBalanceBeforeGAC, 0, buffer, 6, 6);
+			buffer[12] = ucBalanceAfterGACFlg;
+			System.Array.Copy(aucBalanceAfterGAC, 0, buffer, 13, 6);
+			buffer[19] = ucMobileSupFlg;
+			buffer[20] = ucMobileSup;
+			buffer[21] = ucHoldTimeValueFlg;
+			buffer[22] = ucHoldTimeValue;
+			buffer[23] = ucInterDevSerNumFlg;
+			System.Array.Copy(aucInterDevSerNum, 0, buffer, 24, 4);
+			buffer[28] = ucKernelIDFlg;
+			buffer[29] = ucKernelID;
+			buffer[30] = ucMsgHoldTimeFlg;
+			System.Array.Copy(aucMsgHoldTime, 0, buffer, 31, 3);
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

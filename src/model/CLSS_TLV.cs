@@ -9,13 +9,13 @@ namespace com.jalrera.mposapi.model
         public byte[] ucValue = new byte[25];
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[32];
-			System.Array.Copy(ucTag, 0, bufferedStream, 0, 4);
-			bufferedStream[4] = ucTagLen;
-			System.Array.Copy(ucValue, 0, bufferedStream, 5, 25);
-			bufferedStream[30] = ucValueLen;
-			bufferedStream[31] = ucTagType;
-			return bufferedStream;
+			byte[] buffer = new byte[32];
+			System.Array.Copy(ucTag, 0, buffer, 0, 4);
+			buffer[4] = ucTagLen;
+			System.Array.Copy(ucValue, 0, buffer, 5, 25);
+			buffer[30] = ucValueLen;
+			buffer[31] = ucTagType;
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

@@ -13,12 +13,12 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[20];
-			bufferedStream[0] = ucAidLen;
-			Array.Copy(aucAID, 0, bufferedStream, 1, 17);
-			bufferedStream[18] = ucSelFlg;
-			bufferedStream[19] = ucKernType;
-			return bufferedStream;
+			byte[] buffer = new byte[20];
+			buffer[0] = ucAidLen;
+			Array.Copy(aucAID, 0, buffer, 1, 17);
+			buffer[18] = ucSelFlg;
+			buffer[19] = ucKernType;
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

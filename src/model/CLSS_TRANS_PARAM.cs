@@ -15,23 +15,23 @@ namespace com.jalrera.mposapi.model
 		}
 		public byte[] serialToBuffer()
 		{
-			byte[] bufferedStream = new byte[21];
-			bufferedStream[0] = (byte)(ulAmntAuth >> 24);
-			bufferedStream[1] = (byte)(ulAmntAuth >> 16);
-			bufferedStream[2] = (byte)(ulAmntAuth >> 8);
-			bufferedStream[3] = (byte)(ulAmntAuth & 255);
-			bufferedStream[4] = (byte)(ulAmntOther >> 24);
-			bufferedStream[5] = (byte)(ulAmntOther >> 16);
-			bufferedStream[6] = (byte)(ulAmntOther >> 8);
-			bufferedStream[7] = (byte)(ulAmntOther & 255);
-			bufferedStream[8] = (byte)(ulTransNo >> 24);
-			bufferedStream[9] = (byte)(ulTransNo >> 16);
-			bufferedStream[10] = (byte)(ulTransNo >> 8);
-			bufferedStream[11] = (byte)(ulTransNo & 255);
-			bufferedStream[12] = ucTransType;
-			System.Array.Copy(aucTransDate, 0, bufferedStream, 13, 4);
-			System.Array.Copy(aucTransTime, 0, bufferedStream, 17, 4);
-			return bufferedStream;
+			byte[] buffer = new byte[21];
+			buffer[0] = (byte)(ulAmntAuth >> 24);
+			buffer[1] = (byte)(ulAmntAuth >> 16);
+			buffer[2] = (byte)(ulAmntAuth >> 8);
+			buffer[3] = (byte)(ulAmntAuth & 255);
+			buffer[4] = (byte)(ulAmntOther >> 24);
+			buffer[5] = (byte)(ulAmntOther >> 16);
+			buffer[6] = (byte)(ulAmntOther >> 8);
+			buffer[7] = (byte)(ulAmntOther & 255);
+			buffer[8] = (byte)(ulTransNo >> 24);
+			buffer[9] = (byte)(ulTransNo >> 16);
+			buffer[10] = (byte)(ulTransNo >> 8);
+			buffer[11] = (byte)(ulTransNo & 255);
+			buffer[12] = ucTransType;
+			System.Array.Copy(aucTransDate, 0, buffer, 13, 4);
+			System.Array.Copy(aucTransTime, 0, buffer, 17, 4);
+			return buffer;
 		}
 		public void serialFromBuffer(byte[] bb)
 		{

@@ -26,8 +26,8 @@ namespace com.jalrera.mposapi.model
         
         public byte[] serialToBuffer()
         {
-            byte[] hz = stTranLog.serialToBuffer();
-            byte[] buffer = new byte[80+44+108+4+hz.Length+8+4];
+            byte[] tranLogBuffer = stTranLog.serialToBuffer();
+            byte[] buffer = new byte[80+44+108+4+tranLogBuffer.Length+8+4];
             Array.Copy(szTrack1, 0, buffer, 0, 80);
             Array.Copy(szTrack2,0,buffer, 80, 44);
             Array.Copy(szTrack3, 0, buffer, 80+44, 108);
@@ -35,12 +35,12 @@ namespace com.jalrera.mposapi.model
             buffer[80+44 + 108+1] = (byte)(iClssStatus >> 16);
             buffer[80+44 + 108 + 2] = (byte)(iClssStatus >> 8);
             buffer[80+44 + 108 + 3] = (byte)(iClssStatus & 0x0ff);
-            Array.Copy(hz, 0, buffer, 80+44 + 108 + 4, hz.Length);
-            Array.Copy(sPinBlock, 0, buffer, 80+44 + 108 + 4 + hz.Length,8);
-            buffer[80+44 + 108 + 4 + hz.Length + 8] = ucTransPath;
-		    buffer[80+44 + 108 + 4 + hz.Length + 8 + 1] = ucKernType;
-            buffer[80+44 + 108 + 4 + hz.Length + 8 + 2]=ucCvmStatus;
-            buffer[80+44 + 108 + 4 + hz.Length + 8+3]=userInterData;
+            Array.Copy(tranLogBuffer, 0, buffer, 80+44 + 108 + 4, tranLogBuffer.Length);
+            Array.Copy(sPinBlock, 0, buffer, 80+44 + 108 + 4 + tranLogBuffer.Length,8);
+            buffer[80+44 + 108 + 4 + tranLogBuffer.Length + 8] = ucTransPath;
+		    buffer[80+44 + 108 + 4 + tranLogBuffer.Length + 8 + 1] = ucKernType;
+            buffer[80+44 + 108 + 4 + tranLogBuffer.Length + 8 + 2]=ucCvmStatus;
+            buffer[80+44 + 108 + 4 + tranLogBuffer.Length + 8+3]=userInterData;
 
             return buffer;
         }
@@ -54,14 +54,14 @@ namespace com.jalrera.mposapi.model
             ((bb[80+44 + 108 + 2])<<8) +
             ((bb[80+44 + 108 + 3])<<0);
 
-            byte[] hz = stTranLog.serialToBuffer();
-            Array.Copy(bb, 80+44 + 108 + 4, hz, 0, hz.Length);
-            stTranLog.serialFromBuffer(hz);
-            Array.Copy(bb, 80+44 + 108 + 4 + hz.Length, sPinBlock, 0,8);
-            ucTransPath = bb[80+44 + 108 + 4 + hz.Length+8];
-            ucKernType = bb[80+44 + 108 + 4 + hz.Length + 8 + 1];
-            ucCvmStatus = bb[80+44 + 108 + 4 + hz.Length + 8 + 2];
-            userInterData = bb[80+44 + 108 + 4 + hz.Length + 8 + 3];
+            byte[] tranLogBuffer = stTranLog.serialToBuffer();
+            Array.Copy(bb, 80+44 + 108 + 4, tranLogBuffer, 0, tranLogBuffer.Length);
+            stTranLog.serialFromBuffer(tranLogBuffer);
+            Array.Copy(bb, 80+44 + 108 + 4 + tranLogBuffer.Length, sPinBlock, 0,8);
+            ucTransPath = bb[80+44 + 108 + 4 + tranLogBuffer.Length+8];
+            ucKernType = bb[80+44 + 108 + 4 + tranLogBuffer.Length + 8 + 1];
+            ucCvmStatus = bb[80+44 + 108 + 4 + tranLogBuffer.Length + 8 + 2];
+            userInterData = bb[80+44 + 108 + 4 + tranLogBuffer.Length + 8 + 3];
         }
     }
 }

@@ -96,7 +96,6 @@ namespace com.jalrera.mposapi.model
             Array.Copy(szRspCode, 0, buffer, 89, 3);
             Array.Copy(szRRN, 0, buffer, 92, 14);
             Array.Copy(szHolderName, 0, buffer, 106, 27);
-            Array.Copy(szHolderName, 0, buffer, 106, 27);
             Array.Copy(tranCur, 0, buffer, 133, tranCur.Length);
             Array.Copy(holderCur, 0, buffer, 133+tranCur.Length, holderCur.Length);
             buffer[133 + tranCur.Length + holderCur.Length] = (byte)(uiStatus / 256);
