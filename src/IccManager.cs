@@ -65,7 +65,7 @@ namespace com.jalrera.mposapi
         /// <returns>ATR数据</returns>
         public byte[] iccInit(byte slot) {
             RespCode respCode = new RespCode();
-            byte[] param = { (byte)slot};
+            byte[] param = { slot};
             byte[] buff = new byte[32 + 1];
 
             try {
@@ -75,12 +75,11 @@ namespace com.jalrera.mposapi
             }
 
             if (respCode.code == 0) {
-                byte[] atr=new byte[(int)buff[0]];
+                byte[] atr=new byte[buff[0]];
                 System.Array.Copy(buff,1,atr,0,buff[0]);
                 return atr;
             } else {
-                IccException iccException = new IccException(respCode.code);
-                throw iccException;
+                throw new IccException(respCode.code);
             }
         }
 
@@ -89,7 +88,7 @@ namespace com.jalrera.mposapi
         /// </summary>
         public void iccClose(byte slot) {
             RespCode respCode = new RespCode();
-            byte[] param = { (byte)slot };
+            byte[] param = { slot };
 
 	        try {
 	            proto.sendRecv(Cmd.CmdType.ICC_CLOSE, param, respCode, new byte[0]);
@@ -100,14 +99,13 @@ namespace com.jalrera.mposapi
 	        if (respCode.code == 0) {
 	            ;// ok
 	        } else {
-                IccException iccException = new IccException(respCode.code);
-                throw iccException;
+                throw new IccException(respCode.code);
 		}
 	    }
 
         public void iccAutoResp(byte slot, byte autoresp) {
 	        RespCode respCode = new RespCode();
-            byte[] param = { (byte)slot, (byte)autoresp };
+            byte[] param = { slot, autoresp };
 	        try {
 	            proto.sendRecv(Cmd.CmdType.ICC_AUTO_RESP, param, respCode, new byte[0]);
 	        } catch {
@@ -117,8 +115,7 @@ namespace com.jalrera.mposapi
 	        if (respCode.code == 0) {
 	            ; // ok
 	        } else {
-                IccException iccException = new IccException(respCode.code);
-                throw iccException;
+                throw new IccException(respCode.code);
             }
 	    }
 
@@ -134,7 +131,7 @@ namespace com.jalrera.mposapi
             RespCode respCode = new RespCode();
             byte[] bb = ApduSend.serialToBuffer();
             byte[] param = new byte[1 + bb.Length];
-            param[0] = (byte)slot;
+            param[0] = slot;
 	        System.Array.Copy(bb,0,param,1,bb.Length);
 	    
             byte[] outBuf = ApduResp.serialToBuffer();
@@ -149,8 +146,7 @@ namespace com.jalrera.mposapi
                 ApduResp.serialFromBuffer(outBuf);
                 return ApduResp;
             } else {
-                IccException iccException = new IccException(respCode.code);
-                throw iccException;
+                throw new IccException(respCode.code);
             }
 	    }
 
@@ -161,7 +157,7 @@ namespace com.jalrera.mposapi
         /// <returns>是否插入了卡片</returns>
         public bool iccDetect(byte slot) {
             RespCode respCode = new RespCode();
-            byte[] param = { (byte)slot };
+            byte[] param = { slot };
             byte[] outBuf = new byte[1];
 
             try {
@@ -177,8 +173,7 @@ namespace com.jalrera.mposapi
 		 	        return false; // 无卡 non exist
 		        }
             }else {
-                IccException iccException = new IccException(respCode.code);
-                throw iccException;
+                throw new IccException(respCode.code);
             }	
 	    }
     }

@@ -213,13 +213,13 @@ namespace com.jalrera.mposapi
             
         }
     
-        public const byte PICC_LIGHT_RED    = (byte)1;
-        public const byte PICC_LIGHT_GREEN  = (byte)2;
-        public const byte PICC_LIGHT_YELLOW = (byte)4;
-        public const byte PICC_LIGHT_BLUE   = (byte)8;
+        public const byte PICC_LIGHT_RED    = 1;
+        public const byte PICC_LIGHT_GREEN  = 2;
+        public const byte PICC_LIGHT_YELLOW = 4;
+        public const byte PICC_LIGHT_BLUE   = 8;
         
-        public const byte PICC_DETECT_MODE_ISO14443 = (byte)0;
-        public const byte PICC_DETECT_MODE_EMV      = (byte)1;
+        public const byte PICC_DETECT_MODE_ISO14443 = 0;
+        public const byte PICC_DETECT_MODE_EMV      = 1;
         public const byte PICC_DETECT_MODE_TYPE_A_ONLY = (byte)'A';
         public const byte PICC_DETECT_MODE_TYPE_B_ONLY = (byte)'B';
         public const byte PICC_DETECT_MODE_TYPE_M1_ONLY = (byte)'M';

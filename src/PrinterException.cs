@@ -60,15 +60,15 @@ namespace com.jalrera.mposapi
             return messageResult;
         }
 
-        public const int PRN_ERR_START = -(int)0x90000;
-        public const int PRN_ERR_BUSY = -(int)0x90001;
-        public const int PRN_ERR_NO_PAPER = -(int)0x90002;
-        public const int PRN_ERR_DATA_FORMAT = -(int)0x90003;
-        public const int PRN_ERR_FAULT = -(int)0x90004;
-        public const int PRN_ERR_OVERHEATED = -(int)0x90008;
-        public const int PRN_ERR_UNFINISHED = -(int)0x900F0;
-        public const int PRN_ERR_NO_SUCH_FONT = -(int)0x900FC;
-        public const int PRN_ERR_DATA_TOO_LONG = -(int)0x900FE;
+        public const int PRN_ERR_START = -0x90000;
+        public const int PRN_ERR_BUSY = -0x90001;
+        public const int PRN_ERR_NO_PAPER = -0x90002;
+        public const int PRN_ERR_DATA_FORMAT = -0x90003;
+        public const int PRN_ERR_FAULT = -0x90004;
+        public const int PRN_ERR_OVERHEATED = -0x90008;
+        public const int PRN_ERR_UNFINISHED = -0x900F0;
+        public const int PRN_ERR_NO_SUCH_FONT = -0x900FC;
+        public const int PRN_ERR_DATA_TOO_LONG = -0x900FE;
 
     }
 }

@@ -449,7 +449,7 @@ namespace com.jalrera.mposapi.comm
 
 		public static bool isCmdPassive(byte code)
 		{
-			if (code >= (byte)0xB0 && code <= (byte)0xB9)
+			if (code >= 0xB0 && code <= 0xB9)
 			{
 				return true;
 			}
