@@ -4,8 +4,6 @@ namespace com.jalrera.mposapi
 
     class KeyboardException : Exception
     {
-        private const long serialVersionUID = 1L;
-
         /**
 	     * keyboard exception source code
 	     */

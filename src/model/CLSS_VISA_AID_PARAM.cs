@@ -65,10 +65,10 @@ namespace com.jalrera.mposapi.model
 		public void serialFromBuffer(byte[] bb) {
 	    	ulTermFLmt = (bb[0] << 24) + (bb[1] << 16) + 
 					(bb[2] << 8) + bb[3];
-			ucDomesticOnly = (byte)bb[4];
-			ucCvmReqNum = (byte)bb[5];
+			ucDomesticOnly = bb[4];
+			ucCvmReqNum = bb[5];
             System.Array.Copy(bb, 6, aucCvmReq, 0, 5);
-			ucEnDDAVerNo = (byte)bb[11];
+			ucEnDDAVerNo = bb[11];
 	    }
     }
 }

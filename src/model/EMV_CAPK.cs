@@ -52,12 +52,12 @@ namespace com.jalrera.mposapi.model
          /// <param name="bb"></param>
 	    public void serialFromBuffer(byte[] bb) {
             System.Array.Copy(bb, 0, RID, 0, 5);
-            KeyID = (byte)bb[5];
-            HashInd = (byte)bb[6];
-            ArithInd = (byte)bb[7];
-            ModulLen = (byte)bb[8];
+            KeyID = bb[5];
+            HashInd = bb[6];
+            ArithInd = bb[7];
+            ModulLen = bb[8];
             System.Array.Copy(bb, 9, Modul, 0, 248);
-            ExpLen = (byte)bb[257];
+            ExpLen = bb[257];
             System.Array.Copy(bb, 258, Exp, 0, 3);
             System.Array.Copy(bb, 261, ExpDate, 0, 3);
             System.Array.Copy(bb, 264, CheckSum, 0, 20);

@@ -51,7 +51,7 @@ namespace com.jalrera.mposapi.model
 			Attr=(short)((bb[6]<<8)+bb[7]);
 			usTemplate[0]=(short)((bb[8]<<8)+bb[9]);
 			usTemplate[1]=(short)((bb[10]<<8)+bb[11]);
-			ucSource=(byte)bb[12];
+			ucSource=bb[12];
 	    	
 	    }
     }
