@@ -67,7 +67,7 @@ namespace com.jalrera.mposapi
                     details = "Unsupported function";
                     break;
             }
-            details += string.Format("({0:d}, -0x{1:x})", messageId, messageId);
+            details += string.Format("({0:d}, -0x{1:x})", messageId, -messageId);
             return details;
         }
     }

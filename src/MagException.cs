@@ -38,7 +38,7 @@ namespace com.jalrera.mposapi
                     str = "Unsupported function";
                     break;
             }
-            str += String.Format("({0:d}, -0x{1:x})", messageId, messageId);
+            str += String.Format("({0:d}, -0x{1:x})", messageId, -messageId);
             return str;
         }
     }

@@ -289,7 +289,7 @@ namespace com.jalrera.mposapi
         default:
             break;
             }
-            message += String.Format("({0:d}, -0x{1:x})", messageId, messageId);
+            message += String.Format("({0:d}, -0x{1:x})", messageId, -messageId);
             return message;
         }
     }

@@ -79,7 +79,7 @@ public class PiccException : Exception
 			break;
 		};
 				
-		message += String.Format("({0:d}, -0x{1:x})", messageId, messageId);
+		message += String.Format("({0:d}, -0x{1:x})", messageId, -messageId);
 		return message;
 	}
 }

@@ -32,7 +32,7 @@ namespace com.jalrera.mposapi {
                     message = "checksum error";
                     break;
             }
-            message += string.Format("({0:d}, -0x{1:x})",messageId,messageId);
+            message += string.Format("({0:d}, -0x{1:x})",messageId,-messageId);
 
             return message;
         }

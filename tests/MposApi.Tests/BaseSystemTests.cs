@@ -48,6 +48,7 @@ namespace MposApi.Tests
             BaseSystemException e = Assert.Throws<BaseSystemException>(() => new BaseSystemManager().setTime("20261310131500"));
             Assert.Equal(BaseSystemException.BASE_ERR_DATEIME_FORMAT_MM, e.exceptionCode);
             Assert.StartsWith("datetime string format MONTH error", e.Message);
+            Assert.EndsWith("(-524290, -0x80002)", e.Message);
         }
     }
 }

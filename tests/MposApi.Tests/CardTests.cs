@@ -28,6 +28,7 @@ namespace MposApi.Tests
             icc.iccClose(0);
             IccException e = Assert.Throws<IccException>(() => icc.iccInit(1));
             Assert.Equal(IccException.ICC_ERR_CHANNEL, e.exceptionCode);
+            Assert.EndsWith("(-196612, -0x30004)", e.Message);
         }
 
         [Fact]

@@ -159,6 +159,7 @@ namespace MposApi.Tests
             baseSystem.beep();
             ProtoException e = Assert.Throws<ProtoException>(() => baseSystem.beep());
             Assert.Equal(ProtoException.PROTO_ERR_CHKSUM, e.exceptionCode);
+            Assert.EndsWith("(-5, -0x5)", e.Message);
             await peerTask;
         }
 

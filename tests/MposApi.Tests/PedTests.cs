@@ -62,6 +62,7 @@ namespace MposApi.Tests
             ped.pedErase();
             PedException e = Assert.Throws<PedException>(() => ped.pedGetMac(2, new byte[8], 8, 0));
             Assert.Equal(PedException.PED_ERR_NO_KEY, e.exceptionCode);
+            Assert.EndsWith("(-65837, -0x1012d)", e.Message);
         }
 
         [Fact]

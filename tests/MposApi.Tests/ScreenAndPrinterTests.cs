@@ -22,6 +22,7 @@ namespace MposApi.Tests
             Assert.Contains("screen: Insert card", log.ToString());
             UIException e = Assert.Throws<UIException>(() => ui.scrGetTxtById(3, UIManager.UI_LANG_ZH));
             Assert.Equal(UIException.UI_ERR_PARAM, e.exceptionCode);
+            Assert.EndsWith("(-393217, -0x60001)", e.Message);
         }
 
         [Fact]
