@@ -64,6 +64,7 @@ namespace com.jalrera.mposapi.comm
                     isIpConnected = true;
                 }
                 catch (Exception) {
+                    client.Close();
                     throw;
                 }
             }
@@ -73,13 +74,14 @@ namespace com.jalrera.mposapi.comm
                 {
                     blClient = new BluetoothClient();
                     BluetoothAddress address = BluetoothAddress.Parse("002233445566");
-                    BluetoothAddress.TryParse(cfg.bluetoothMac, out address);
+                    if (BluetoothAddress.TryParse(cfg.bluetoothMac, out BluetoothAddress parsed)) address = parsed;
                     blClient.Connect(address, serviceId);  
                     blStream = blClient.GetStream();
                     isBTConnected = true;
                 }
                 catch (Exception)
                 {
+                    blClient.Close();
                     throw;
                 }
             }
@@ -102,6 +104,7 @@ namespace com.jalrera.mposapi.comm
                 } 
                 catch (Exception)
                 {
+                    if (sp != null) sp.Close();
                     throw;
                 }
             }
@@ -242,13 +245,13 @@ namespace com.jalrera.mposapi.comm
                 try
                 {
                     client.Shutdown(SocketShutdown.Both);
-                    client.Close();
                 }
                 catch (Exception)
                 {
                 }
                 finally
                 {
+                    client.Close();
                     isIpConnected = false;
                 }
             }

@@ -52,6 +52,10 @@ namespace InTheHand.Net.Sockets
 
         public void Connect(BluetoothAddress address, Guid service)
         {
+            if (address == null)
+            {
+                throw new ArgumentNullException("address");
+            }
             client = new TcpClient(TERMINAL_HOST, TERMINAL_PORT);
         }
 

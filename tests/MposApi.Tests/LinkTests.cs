@@ -47,6 +47,14 @@ namespace MposApi.Tests
                 }
             }
         }
+
+        [Fact]
+        public void BluetoothUsesTheDefaultAddressWhenTheSettingIsNoAddress()
+        {
+            cfg.commType = "bluetooth";
+            cfg.bluetoothMac = "no address";
+            Assert.True(new BaseSystemManager().ping());
+        }
     }
 
     // Proto against a small peer of the test's own, which answers each frame as it is told.
