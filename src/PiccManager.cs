@@ -207,7 +207,7 @@ namespace com.jalrera.mposapi
             public PiccCardInfo(){
             }
             public byte CardType;
-            public byte[] SerialInfo = new byte[10];   
+            public byte[] SerialInfo = new byte[11];   
             public byte CID;
             public byte[] Other = new byte[300];
             

@@ -39,7 +39,7 @@ namespace MposTerminal
 
         // The stand-in card.
         private static readonly byte[] ATR = { 0x3B, 0x65, 0x00, 0x00, 0x9C, 0x11, 0x01, 0x01, 0x03 };
-        private static readonly byte[] UID = { 0x04, 0xA2, 0x3C, 0x5D };
+        public byte[] UID = { 0x04, 0xA2, 0x3C, 0x5D };
         private const string TRACK1 = "B6222000012345678^STANDIN/CARD^2912201000000";
         private const string TRACK2 = "6222000012345678=29122011234567890";
         private const string TRACK3 = "996222000012345678=156156000000";

@@ -47,6 +47,8 @@ namespace MposApi.Tests
             Assert.Equal(0x90, picc.piccIsoCommand(card.CID, Select()).SWA);
             Assert.True(picc.piccRemove(PiccManager.PICC_REMOVE_MODE_REMOVE, card.CID));
             picc.piccLight(PiccManager.PICC_LIGHT_GREEN, 1);
+            terminal.UID = new byte[] { 0x04, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88, 0x99 };
+            Assert.Equal(new byte[] { 10, 0x04, 0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88, 0x99 }, picc.piccDetect(PiccManager.PICC_DETECT_MODE_ISO14443).SerialInfo);
             picc.piccClose();
         }
 
