@@ -98,10 +98,10 @@ namespace com.jalrera.mposapi.model
             Array.Copy(szHolderName, 0, buffer, 106, 27);
             Array.Copy(tranCur, 0, buffer, 133, tranCur.Length);
             Array.Copy(holderCur, 0, buffer, 133+tranCur.Length, holderCur.Length);
-            buffer[133 + tranCur.Length + holderCur.Length] = (byte)(uiStatus / 256);
-            buffer[133 + tranCur.Length + holderCur.Length + 1] = (byte)(uiStatus % 256);
-            buffer[133 + tranCur.Length + holderCur.Length + 2] = (byte)(uiEntryMode / 256);
-            buffer[133 + tranCur.Length + holderCur.Length + 3] = (byte)(uiEntryMode % 256);
+            buffer[133 + tranCur.Length + holderCur.Length] = (byte)(uiStatus >> 8);
+            buffer[133 + tranCur.Length + holderCur.Length + 1] = (byte)(uiStatus & 0x0ff);
+            buffer[133 + tranCur.Length + holderCur.Length + 2] = (byte)(uiEntryMode >> 8);
+            buffer[133 + tranCur.Length + holderCur.Length + 3] = (byte)(uiEntryMode & 0x0ff);
             
             System.Array.Copy(szAppLabel, 0, buffer, 133 + tranCur.Length + holderCur.Length + 4, 17);
             buffer[133 + tranCur.Length + holderCur.Length + 21] = bPanSeqOK;
