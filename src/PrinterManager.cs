@@ -232,6 +232,9 @@ namespace com.jalrera.mposapi
             MemoryStream stream = new MemoryStream();
             cloneBmp.Save(stream, System.Drawing.Imaging.ImageFormat.Bmp);
             byte[] pBuf = stream.ToArray();  
+            stream.Dispose();
+            cloneBmp.Dispose();
+            src.Dispose();
 
             byte[] bwImage = new byte[prnBlockHeight * 50 + 1];
             int totalLines = (lheight + prnBlockHeight - 1) / prnBlockHeight;
